@@ -4,14 +4,7 @@ public class BaseMessageHandlerTests
 {
     public class Note { }
 
-    private interface IHandler
-    {
-        Task Handle(Func<BaseMessage<Note>, Task> func);
-
-        Task<string> Answer(Func<BaseMessage<Note>, Task<string>> func);
-    }
-
-    private sealed class PlainHandler(RecordingLogger logger) : BaseMessageHandler(logger), IHandler
+    private sealed class PlainHandler(RecordingLogger logger) : BaseMessageHandler(logger)
     {
         public Task Handle(Func<BaseMessage<Note>, Task> func) =>
             PerformAsync<BaseMessage<Note>, Note>(func, new BaseMessage<Note>());
@@ -21,7 +14,7 @@ public class BaseMessageHandlerTests
     }
 
     private sealed class TypedHandler(RecordingLogger logger)
-        : BaseMessageHandler<BaseMessage<Note>, Note>(logger), IHandler
+        : BaseMessageHandler<BaseMessage<Note>, Note>(logger)
     {
         public Task Handle(Func<BaseMessage<Note>, Task> func) => PerformAsync(func, new BaseMessage<Note>());
 
@@ -29,36 +22,27 @@ public class BaseMessageHandlerTests
             PerformAsync(func, new BaseMessage<Note>());
     }
 
-    private static IHandler Create(bool typed, RecordingLogger logger) =>
-        typed ? new TypedHandler(logger) : new PlainHandler(logger);
-
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public async Task PerformAsync_LogsAroundTheCaller_AndReturnsTheResponse(bool typed)
+    public async Task PerformAsync_LogsAroundTheCaller_ReturnsTheResponse_AndPassesExceptionsOn(bool typed)
     {
         var logger = new RecordingLogger();
-        var handler = Create(typed, logger);
+        var plain = new PlainHandler(logger);
+        var generic = new TypedHandler(logger);
+        Func<Func<BaseMessage<Note>, Task>, Task> handle = typed ? generic.Handle : plain.Handle;
+        Func<Func<BaseMessage<Note>, Task<string>>, Task<string>> answer = typed ? generic.Answer : plain.Answer;
 
-        await handler.Handle(_ => Task.CompletedTask);
-        Assert.Equal("answer", await handler.Answer(_ => Task.FromResult("answer")));
+        await handle(_ => Task.CompletedTask);
+        Assert.Equal("answer", await answer(_ => Task.FromResult("answer")));
+        await Assert.ThrowsAsync<TimeoutException>(() => handle(_ => throw new TimeoutException()));
+        await Assert.ThrowsAsync<TimeoutException>(() => answer(_ => throw new TimeoutException()));
+
         Assert.Equal(new[]
         {
             "Performing an operation Handle", "Performed an operation Handle",
-            "Performing an operation Answer", "Performed an operation Answer"
+            "Performing an operation Answer", "Performed an operation Answer",
+            "Performing an operation Handle", "Performing an operation Answer"
         }, logger.Lines);
-    }
-
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public async Task PerformAsync_WhenFuncThrows_PassesTheExceptionOn_AndWritesNoLineAfter(bool typed)
-    {
-        var logger = new RecordingLogger();
-        var handler = Create(typed, logger);
-
-        await Assert.ThrowsAsync<TimeoutException>(() => handler.Handle(_ => throw new TimeoutException()));
-        await Assert.ThrowsAsync<TimeoutException>(() => handler.Answer(_ => throw new TimeoutException()));
-        Assert.Equal(new[] { "Performing an operation Handle", "Performing an operation Answer" }, logger.Lines);
     }
 }
