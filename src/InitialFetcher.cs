@@ -33,8 +33,9 @@ public abstract class InitialFetcher<T> : IHostedService
     {
         Logger.LogInformation("Starting initial fetcher");
         // The fetch task is not awaited, so startup continues and the "done" log below only means
-        // the fetch was started.
-        FetchAsync(cancellationToken).ConfigureAwait(false);
+        // the fetch was started; a failure is logged when it happens.
+        FetchAsync(cancellationToken).ContinueWith(task => Logger.LogError(task.Exception, "Initial fetch failed"),
+            TaskContinuationOptions.OnlyOnFaulted);
         Logger.LogInformation("Initial fetcher done");
         return Task.CompletedTask;
     }
@@ -75,9 +76,9 @@ public abstract class InitialFetcher<T> : IHostedService
             newEvents = await FetchAsync(client, maxId, cancellationToken);
         }
 
-        // Already-stored unprocessed events are in this list too and are added again with the
-        // fetched ones.
-        await rawEventService.AddRangeAsync(fetchedEvents);
+        // Only the fetched events are added; the stored unprocessed ones lead the list and are
+        // queued with them.
+        await rawEventService.AddRangeAsync(fetchedEvents.Skip(events.Length));
         await rawEventService.SaveChangesAsync();
         // The queue drops duplicate Ids and orders the batch by Id.
         queue.Enqueue(fetchedEvents);

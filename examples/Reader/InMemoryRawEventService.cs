@@ -3,7 +3,7 @@ using Melrinix.X.Victor;
 namespace Reader;
 
 /// <summary>
-/// Keeps the events in memory, keyed by Id, so adding a stored event again does not double it.
+/// Keeps the events in memory, keyed by Id as in a table: adding a stored Id again throws.
 /// </summary>
 public sealed class InMemoryRawEventService : IRawEventService<NoteEvent>
 {
@@ -16,7 +16,7 @@ public sealed class InMemoryRawEventService : IRawEventService<NoteEvent>
 
     public Task AddRangeAsync(IEnumerable<NoteEvent> events)
     {
-        foreach (var rawEvent in events) _events[rawEvent.Id] = rawEvent;
+        foreach (var rawEvent in events) _events.Add(rawEvent.Id, rawEvent);
         return Task.CompletedTask;
     }
 

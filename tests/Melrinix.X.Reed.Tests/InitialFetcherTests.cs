@@ -5,6 +5,7 @@ using Melrinix.X.Victor;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using Reader;
 
 namespace Melrinix.X.Reed.Tests;
@@ -45,14 +46,14 @@ public class InitialFetcherTests
         public void Dispose() => _listener.Close();
     }
 
-    private static async Task<ServiceProvider> FetchAsync(string root)
+    private static async Task<ServiceProvider> FetchAsync(string root, RecordingLogger? logger = null)
     {
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["Writer:Root"] = root, ["Writer:Secret"] = "s3cret"
         }).Build();
-        var services = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(configuration)
-            .AddReader().BuildServiceProvider();
+        var services = new ServiceCollection().AddLogging(x => { if (logger is not null) x.AddProvider(logger); })
+            .AddSingleton<IConfiguration>(configuration).AddReader().BuildServiceProvider();
         await services.GetRequiredService<IRawEventService<NoteEvent>>().AddRangeAsync(new NoteEvent[]
         {
             new() { Id = 3 }, new() { Id = 5, IsProcessed = true }
@@ -64,7 +65,7 @@ public class InitialFetcherTests
         });
 
         await services.GetRequiredService<IHostedService>().StartAsync(CancellationToken.None);
-        await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        if (logger is null) await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
         return services;
     }
 
@@ -101,5 +102,20 @@ public class InitialFetcherTests
 
         Assert.Equal(new[] { "/events?kind=note&idGTE=6 Bearer s3cret" }, writer.Requests);
         Assert.Equal(new long?[] { 3, null }, Queued(services));
+    }
+
+    [Fact]
+    public async Task Start_WhenWriterIsUnreachable_LogsTheFailure_AndIsNotDone()
+    {
+        var writer = new Writer(HttpStatusCode.OK);
+        writer.Dispose();
+        var logger = new RecordingLogger();
+        await using var services = await FetchAsync(writer.Prefix + "events", logger);
+
+        await Task.Run(async () =>
+        {
+            while (!logger.Lines.Contains("Initial fetch failed")) await Task.Delay(10);
+        }).WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.False(services.GetRequiredService<IAppState>().Get<bool>("initial-fetch-is-done"));
     }
 }

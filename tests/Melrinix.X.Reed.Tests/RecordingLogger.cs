@@ -3,10 +3,14 @@ using Microsoft.Extensions.Logging;
 namespace Melrinix.X.Reed.Tests;
 
 /// <summary>
-/// Logger that keeps each formatted line.
+/// Logger, and provider of itself, that keeps each formatted line.
 /// </summary>
-public sealed class RecordingLogger : ILogger
+public sealed class RecordingLogger : ILogger, ILoggerProvider
 {
+    public ILogger CreateLogger(string categoryName) => this;
+
+    public void Dispose() { }
+
     public List<string> Lines { get; } = new();
 
     public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
