@@ -8,19 +8,19 @@ namespace Melrinix.X.Reed;
 /// </summary>
 public sealed class EventQueue
 {
-    private readonly Queue<IRawEvent> _qeueue;
+    private readonly Queue<IRawEvent> _queue;
     private readonly IAppState _appState;
 
     public EventQueue(IAppState appState)
     {
         _appState = appState;
-        _qeueue = new Queue<IRawEvent>();
+        _queue = new Queue<IRawEvent>();
         _appState.Subscribe<bool>("is-ready-to-process", IsReadyToProcessChanged);
     }
 
     public void Enqueue(IRawEvent rawEvent)
     {
-        _qeueue.Enqueue(rawEvent);
+        _queue.Enqueue(rawEvent);
         DequeueOnEnqueueIfPossible();
     }
 
@@ -35,7 +35,7 @@ public sealed class EventQueue
                 .OrderBy(x => x.Id);
         foreach (var rawEvent in distinct.ToArray())
         {
-            _qeueue.Enqueue(rawEvent);
+            _queue.Enqueue(rawEvent);
         }
 
         DequeueOnEnqueueIfPossible();
@@ -45,7 +45,7 @@ public sealed class EventQueue
     /// Returns null when empty, so "event-to-process" can be set to null.
     /// </summary>
     public IRawEvent? Dequeue() =>
-        _qeueue.Count < 1 ? null : _qeueue.Dequeue();
+        _queue.Count < 1 ? null : _queue.Dequeue();
 
     private void IsReadyToProcessChanged(bool value)
     {
