@@ -30,6 +30,6 @@ public class BaseMessage<T> where T : class, new()
         request.Id = Id;
         request.Type = Type;
 
-        return request as TRequest;
+        return request;
     }
 }
