@@ -50,8 +50,7 @@ public abstract class InitialFetcher<T> : IHostedService
         var queue = scope.ServiceProvider.GetRequiredService<EventQueue>();
         // The state stays false until the whole import has been saved and queued.
         appState.Set(FetchStateName, false);
-        var initlaEvents = await rawEventService.GetUnprocessedAsync();
-        T[] events = initlaEvents;
+        T[] events = await rawEventService.GetUnprocessedAsync();
         long maxId = await rawEventService.GetMaxIdAsync();
         // The writer filter is inclusive, so start one above the highest stored Id; e.g. max 41
         // requests idGTE=42.
